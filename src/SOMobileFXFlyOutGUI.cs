@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SOMobileFXFlyOutGUI : SOmobileFX_Abstract {
+
+	public GameObject animatedObject;
+
+	public void FlyOutEnded()
+	{
+		animatedObject.GetComponent<Animation> ().Play ();
+
+		// This object is removed two seconds after the animation is started.
+		Destroy (gameObject, 2.0f); 
+	}
+}
