@@ -139,7 +139,7 @@ public class SetupGameScript : MonoBehaviour {
 					listPlayers.Add(i);
 					playerPortraits[i].gameObject.SetActive(true);
 				}
-				else if(state.Buttons.B == ButtonState.Pressed){
+				else if(state.Buttons.B == ButtonState.Pressed && listPlayers.Contains(i)){
 					GetComponent<AudioSource>().clip = goBackDing;
 					GetComponent<AudioSource>().Play();
 					listPlayers.Remove(i);
